@@ -18,7 +18,7 @@ public sealed record SpecSection(
     IReadOnlyList<SpecItem> Items)
 {
     /// <summary>وزن تقریبی بصری برای تعادل ستون‌ها (تعداد سطر نسبت به باقی دسته‌ها)</summary>
-    public int Weight => 3 + Items.Sum(i => i.Rows.Count + (i.HasHeading ? 2 : 0));
+    public int Weight => 3 + Items.Sum(i => i.Rows.Count + (i.HasHeader ? 2 : 0));
 }
 
 /// <summary>

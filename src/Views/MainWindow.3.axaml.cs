@@ -1,8 +1,7 @@
 /*
- * Drives the main window: once it opens, a pairing QR image is loaded from disk and shown, and the
- * connection toggle is forwarded to the view model. Spec cards are built in code as three nested
- * templates. A card binds an icon, title, subtitle and item list, each item binds an optional
- * header and a list of rows, and each row binds a label and a value. Every binding resolves
+ * Builds the spec cards of the main window in code as three nested templates; XamlClosure_3's
+ * Build_11 hands them to the specs page. A card binds an icon, title, subtitle and item list, each
+ * item binds an optional header and a list of rows, and each row binds a label and a value. Every binding resolves
  * against the data item that the enclosing ItemsControl hands to the template, so the bound
  * property names must exist on those objects.
  */
@@ -11,57 +10,16 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
-using Avalonia.Input;
-using Avalonia.Interactivity;
 using Avalonia.Layout;
 using BrileBex.ViewModels;
-using BrileBex.Services;
-using QRCoder;
-using Avalonia.Media.Imaging;
 using System;
-using System.IO;
-using System.Threading.Tasks;
 using Avalonia.Media;
 
 namespace BrileBex.Views;
 
 public partial class MainWindow : Window
 {
-    public MainWindow()
-    {
-        InitializeComponent();
-        // Loading waits for Opened so the window is on screen before the QR work starts.
-        Opened += async (_, _) => await LoadQrAsync();
-    }
-
-    private async Task LoadQrAsync()
-    {
-        // With no path there is nothing to read, so the method returns before EnsureQrAsync is
-        // called.
-        if (string.IsNullOrEmpty(AppPaths.QrImageFile)) return;
-        await ApiClient.EnsureQrAsync();
-        // The path is checked again after EnsureQrAsync, and the file must exist; otherwise the
-        // image stays unset.
-        if (!string.IsNullOrEmpty(AppPaths.QrImageFile) && File.Exists(AppPaths.QrImageFile))
-        {
-            try
-            {
-                using var stream = File.OpenRead(AppPaths.QrImageFile);
-                // Decoded at a width of 200 pixels, with the height following the image's aspect
-                // ratio.
-                QrImage.Source = Bitmap.DecodeToWidth(stream, 200);
-            }
-            catch { }
-        }
-    }
-
-    private void OnToggleConnection(object? sender, RoutedEventArgs e)
-    {
-        // Does nothing unless DataContext is an AppViewModel.
-        if (DataContext is AppViewModel vm) vm.ToggleCommand.Execute(null);
-    }
-
-    private Control BuildSpecCard()
+    private static Control BuildSpecCard()
     {
         var card = new Border { Margin = new Thickness(0, 0, 0, 12) };
         card.Classes.Add("card");
@@ -79,7 +37,7 @@ public partial class MainWindow : Window
         // without conversion.
         icon.Bind(PathIcon.DataProperty, new Binding("Icon")
         {
-            Converter = this.FindResource("IconKey") as IValueConverter
+            Converter = Application.Current!.FindResource("IconKey") as IValueConverter
         });
         badge.Child = icon;
         header.Children.Add(badge);
@@ -95,7 +53,7 @@ public partial class MainWindow : Window
         var subtitle = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
         subtitle.Classes.Add("muted");
         subtitle.Classes.Add("small");
-        subtitle.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+        subtitle.Bind(TextBlock.TextProperty, new Binding("Summary"));
         titles.Children.Add(subtitle);
 
         var items = new ItemsControl
@@ -108,14 +66,14 @@ public partial class MainWindow : Window
         return card;
     }
 
-    private Control BuildSpecItem()
+    private static Control BuildSpecItem()
     {
         var panel = new StackPanel { Spacing = 2, Margin = new Thickness(0, 2, 0, 8) };
 
         var header = new TextBlock
         {
             FontWeight = FontWeight.Bold,
-            Foreground = this.FindResource("PrimaryBrush") as IBrush,
+            Foreground = Application.Current!.FindResource("PrimaryBrush") as IBrush,
             Margin = new Thickness(0, 0, 0, 4),
             TextWrapping = TextWrapping.Wrap
         };

@@ -1,9 +1,15 @@
 /*
- * Main window code-behind. The copy-specs handler builds text from the view model's snapshot and
- * visible groups, puts it on the clipboard, and shows success or error text on the button.
+ * Main window code-behind. It hands the component rows and the spec columns their templates built
+ * in code (XamlClosure_3), with a service provider that reaches the application's resources. The
+ * copy-specs handler puts the specs text on the clipboard and shows success or error text on the
+ * button for a moment.
  */
 using System;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Markup.Xaml.XamlIl.Runtime;
+using Avalonia.Threading;
 using BrileBex.Services;
 using BrileBex.ViewModels;
 using Avalonia.Interactivity;
@@ -15,6 +21,10 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
+        var resources = new AppResources();
+        ComponentsList.ItemTemplate = new FuncDataTemplate<SensorGroupViewModel>((_, _) => (Control)XamlClosure_3.Build_4(resources));
+        SpecsList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_3.Build_9(resources));
+        SpecsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_3.Build_10(resources));
     }
 
     private async void OnCopySpecs(object? sender, RoutedEventArgs e)
@@ -23,7 +33,7 @@ public partial class MainWindow : Window
         if (DataContext is not MainWindowViewModel vm) return;
         try
         {
-            await ClipboardHelper.SetTextAsync(this.Clipboard, vm.Generator.BuildSpecsText(vm.Snapshot, vm.VisibleGroups));
+            await ClipboardHelper.SetTextAsync(this.Clipboard, vm.SpecsAsText);
             SetButtonFeedback("CopySpecsButton", "CopySpecsText", "کپی شد ✓", "کپی مشخصات");
         }
         catch
@@ -34,4 +44,19 @@ public partial class MainWindow : Window
         }
     }
 
+    /// <summary>Shows <paramref name="shown"/> on the button's text for two seconds, then <paramref name="restore"/>.</summary>
+    private void SetButtonFeedback(string buttonName, string textName, string shown, string restore)
+    {
+        if (this.FindControl<Button>(buttonName) is not { } button || this.FindControl<TextBlock>(textName) is not { } text) return;
+        text.Text = shown;
+        button.IsEnabled = false;
+        DispatcherTimer.RunOnce(() => { text.Text = restore; button.IsEnabled = true; }, TimeSpan.FromSeconds(2));
+    }
+
+    /// <summary>Lets StaticResource lookups in the code-built templates find the application's resources.</summary>
+    private sealed class AppResources : IServiceProvider, IAvaloniaXamlIlParentStackProvider
+    {
+        public IEnumerable<object> Parents => [Application.Current!];
+        public object? GetService(Type serviceType) => serviceType == typeof(IAvaloniaXamlIlParentStackProvider) ? this : null;
+    }
 }

@@ -145,5 +145,7 @@ public partial class MainWindow : Window
                 (section, scope) => (Control)Build_11(serviceProvider));
             return sections;
         }
+
+        public static object Build_11(IServiceProvider serviceProvider) => BuildSpecCard();
     }
 }

@@ -2,7 +2,7 @@
  * Builds in code the card shown for each stress-test step and the panel that lays the cards out
  * three to a row. Each card is a bordered two-column grid, with a badge on the left and the step's
  * title and description on the right. Everything it shows comes from bindings to the item's
- * Number, Title, Description, IsActive and IsDone, so a card updates whenever those values change.
+ * Number, Title, Subtitle, IsActive and IsDone, so a card updates whenever those values change.
  */
 using Avalonia;
 using Avalonia.Controls;
@@ -16,8 +16,6 @@ namespace BrileBex.Views;
 
 public partial class StressTestView : UserControl
 {
-    public StressTestView() => InitializeComponent();
-
     // Item template for one step card in the progress strip.
     private static IDataTemplate CreateStepTemplate() =>
         new FuncDataTemplate<object>((_, _) => BuildStep());
@@ -95,7 +93,7 @@ public partial class StressTestView : UserControl
         text.Children.Add(title);
 
         var description = new TextBlock();
-        description.Bind(TextBlock.TextProperty, new Binding("Description"));
+        description.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
         description.Classes.Add("muted");
         description.Classes.Add("small");
         text.Children.Add(description);

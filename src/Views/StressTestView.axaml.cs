@@ -28,7 +28,12 @@ namespace BrileBex.Views
         static readonly FilePickerFileType PngFiles = new("PNG")
             { Patterns = ["*.png"], MimeTypes = ["image/png"] };
 
-        public StressTestView() => InitializeComponent();
+        public StressTestView()
+        {
+            InitializeComponent();
+            StepsList.ItemTemplate = CreateStepTemplate();
+            StepsList.ItemsPanel = CreateStepsPanel();
+        }
 
         /// <summary>
         /// Null whenever the DataContext is not a StressTestViewModel, in which case SaveAsync does

@@ -1,0 +1,2 @@
+// TEMPORARY (lead): removed when the lhm branch lands.
+namespace LibreHardwareMonitor.Hardware { internal static class TempPlaceholder { } }
