@@ -74,6 +74,9 @@ public sealed class SimulatedHardwareProvider : IHardwareProvider
         _downloaded += downRate * seconds / 1e9;
         _uploaded += upRate * seconds / 1e9;
 
+        // The GC reports the machine's memory load as of its last collection, so a cheap gen-0
+        // collection makes that figure current.
+        GC.Collect(0);
         var mem = GC.GetGCMemoryInfo();
         var totalGb = TotalMemoryBytes() / 1073741824.0;
         var usedGb = Math.Min(totalGb, mem.MemoryLoadBytes / 1073741824.0);
