@@ -2,7 +2,7 @@
  * Builds one certificate-check row as a control tree that binds to the row's data context. The
  * tree is a bordered vertical stack: first a three-column header grid, then a list of chain
  * entries. Build_2 puts the title, expiry and fingerprint texts in the header, plus a status group
- * whose two icons and label all follow the Matches value. It then passes the chain's items panel
+ * whose two icons and label all follow the ResultOk value. It then passes the chain's items panel
  * and per-entry template to Build_3 and Build_4 through lambdas that capture the same service
  * provider.
  */
@@ -63,7 +63,7 @@ namespace BrileBex.Views {
 
                 var expires = new TextBlock();
                 details.Children.Add(expires);
-                expires.Bind(TextBlock.TextProperty, new Binding("Expires"));
+                expires.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
                 expires.FontSize = 12.0;
                 expires.Foreground = new ImmutableSolidColorBrush(4285231744);
 
@@ -74,7 +74,7 @@ namespace BrileBex.Views {
 
                 var fingerprint = new TextBlock();
                 details.Children.Add(fingerprint);
-                fingerprint.Bind(TextBlock.TextProperty, new Binding("Fingerprint"));
+                fingerprint.Bind(TextBlock.TextProperty, new Binding("Duration"));
                 fingerprint.FontSize = 12.0;
                 fingerprint.Foreground = new ImmutableSolidColorBrush(4281811281);
 
@@ -94,9 +94,9 @@ namespace BrileBex.Views {
                 checkIcon.Height = 13.0;
                 checkIcon.Foreground = new ImmutableSolidColorBrush(4279148398);
                 checkIcon.FlowDirection = FlowDirection.LeftToRight;
-                // The check icon is visible only while Matches is true. The close icon below binds
-                // "!Matches", so when Matches is a boolean exactly one of the two icons shows.
-                checkIcon.Bind(Visual.IsVisibleProperty, new Binding("Matches"));
+                // The check icon is visible only while ResultOk is true. The close icon below binds
+                // "!ResultOk", so when ResultOk is a boolean exactly one of the two icons shows.
+                checkIcon.Bind(Visual.IsVisibleProperty, new Binding("ResultOk"));
 
                 var closeIcon = new PathIcon();
                 status.Children.Add(closeIcon);
@@ -104,21 +104,21 @@ namespace BrileBex.Views {
                 closeIcon.Width = 12.0;
                 closeIcon.Height = 12.0;
                 closeIcon.Foreground = new ImmutableSolidColorBrush(4292617766);
-                closeIcon.Bind(Visual.IsVisibleProperty, new Binding("!Matches"));
+                closeIcon.Bind(Visual.IsVisibleProperty, new Binding("!ResultOk"));
 
                 var chainStatus = new TextBlock();
                 status.Children.Add(chainStatus);
-                chainStatus.Bind(TextBlock.TextProperty, new Binding("ChainStatus"));
+                chainStatus.Bind(TextBlock.TextProperty, new Binding("Result"));
                 chainStatus.FontSize = 12.5;
                 chainStatus.FontWeight = FontWeight.Bold;
                 chainStatus.Classes.Add("result");
-                // "result" is always set and "ok" is added only while Matches is true, so styles
+                // "result" is always set and "ok" is added only while ResultOk is true, so styles
                 // can give a matching and a failing status line different looks.
-                chainStatus.BindClass("ok", new Binding("Matches"), null);
+                chainStatus.BindClass("ok", new Binding("ResultOk"), null);
 
                 var chain = new ItemsControl();
                 content.Children.Add(chain);
-                chain.Bind(ItemsControl.ItemsSourceProperty, new Binding("Chain"));
+                chain.Bind(ItemsControl.ItemsSourceProperty, new Binding("Details"));
                 // Each call of this template creates a new WrapPanel through Build_3, so chain
                 // entries flow onto a new line when the row runs out of width.
                 chain.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_3(serviceProvider));
@@ -136,6 +136,18 @@ namespace BrileBex.Views {
                 // items host of more than one ItemsControl.
                 return new WrapPanel();
             }
+
+            public static object Build_4(IServiceProvider serviceProvider)
+            {
+                // One label/value pair per chain entry, laid out by the inline field template.
+                return InlineFieldTemplate.Build(null)!;
+            }
         }
+
+        /// <summary>
+        /// Build_2 hands its service provider only to the Build_3 and Build_4 lambdas, and both
+        /// ignore it, so no provider is needed here.
+        /// </summary>
+        private static Control BuildTestRowTemplate() => (Control)XamlClosure_2.Build_2(null!);
     }
 }

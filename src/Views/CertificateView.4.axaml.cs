@@ -143,4 +143,10 @@ public partial class CertificateView : UserControl
                 }
             }
         });
+
+    // The page's item panels and item templates, each a fresh build of the templates above.
+    private static Panel? BuildSpecsPanel() => TwoColumnPanelTemplate.Build();
+    private static Control? BuildSpecItemTemplate() => FieldRowTemplate.Build(null);
+    private static Panel? BuildStatsPanel() => HorizontalPanelTemplate.Build();
+    private static Control? BuildStatItemTemplate() => CompactFieldTemplate.Build(null);
 }

@@ -1,7 +1,7 @@
 /*
  * Builds a fixed-size, right-to-left certificate page entirely in code as a four-row grid: a dark
  * header, an accent strip, the body and the footer. Every changing value comes from a string
- * binding such as "CertificateNumber", "Tests" or "Samples", resolved against whatever DataContext
+ * binding such as "Number", "Tests" or "Samples", resolved against whatever DataContext
  * the view is given, so renaming a view-model property means updating the matching string here.
  * AddPageStyles registers the page's class-based styles once, and the builders only attach class
  * names. Bound booleans switch state classes such as passed, warn or failed. Small static helpers
@@ -44,7 +44,7 @@ public partial class CertificateView : UserControl
     /// <summary>
     /// 794 by 1123 units is A4 at 96 units per inch: 210 mm / 25.4 × 96 ≈ 793.7 and 297 mm / 25.4 ×
     /// 96 ≈ 1122.5, both rounded. The TempCard data template is registered on the view itself, so
-    /// the CpuCard and GpuCard ContentControls in the body find it by searching up the tree. Each
+    /// the CpuTemp and GpuTemp ContentControls in the body find it by searching up the tree. Each
     /// builder sets its own Grid row, so a section's position comes from those calls and not from
     /// the order of Add. The body takes the star row and absorbs any leftover height.
     /// </summary>
@@ -210,7 +210,7 @@ public partial class CertificateView : UserControl
             Height = 40,
         });
         var brandText = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
-        var brandName = Bound("BrandName");
+        var brandName = Bound("ShopTitle");
         brandName.Foreground = Argb(0xFFFFFFFF);
         brandName.FontSize = 15;
         brandName.FontWeight = FontWeight.Bold;
@@ -274,18 +274,18 @@ public partial class CertificateView : UserControl
         AddCell(info, Text("شماره گواهی", "k"), 0, 0);
         // The number gets both the v style and left-to-right flow. Its local accent colour and
         // bold weight override the white, medium-weight v setters.
-        var number = Bound("CertificateNumber", "v", "ltr");
+        var number = Bound("Number", "v", "ltr");
         number.Foreground = Argb(0xFFFFB900);
         number.FontWeight = FontWeight.Bold;
         AddCell(info, number, 0, 1);
 
         AddCell(info, Text("تاریخ صدور", "k"), 1, 0);
-        AddCell(info, Bound("IssueDate", "v"), 1, 1);
+        AddCell(info, Bound("DateText", "v"), 1, 1);
 
         // The label and the value of each optional row bind to the same flag, so they always show
         // or hide together.
-        AddCell(info, VisibleWhen(Text("صادرشده برای", "k"), "HasIssuedTo"), 2, 0);
-        AddCell(info, VisibleWhen(Bound("IssuedTo", "v"), "HasIssuedTo"), 2, 1);
+        AddCell(info, VisibleWhen(Text("صادرشده برای", "k"), "HasCustomerName"), 2, 0);
+        AddCell(info, VisibleWhen(Bound("CustomerName", "v"), "HasCustomerName"), 2, 1);
 
         AddCell(info, VisibleWhen(Text("شماره سفارش", "k"), "HasOrderNumber"), 3, 0);
         AddCell(info, VisibleWhen(Bound("OrderNumber", "v"), "HasOrderNumber"), 3, 1);
@@ -319,11 +319,11 @@ public partial class CertificateView : UserControl
         // in InitializeComponent turns it into controls.
         var cpuCard = new ContentControl();
         Grid.SetColumn(cpuCard, 0);
-        cpuCard.Bind(ContentControl.ContentProperty, new Binding("CpuCard"));
+        cpuCard.Bind(ContentControl.ContentProperty, new Binding("CpuTemp"));
         cards.Children.Add(cpuCard);
         var gpuCard = new ContentControl();
         Grid.SetColumn(gpuCard, 2);
-        gpuCard.Bind(ContentControl.ContentProperty, new Binding("GpuCard"));
+        gpuCard.Bind(ContentControl.ContentProperty, new Binding("GpuTemp"));
         cards.Children.Add(gpuCard);
         body.Children.Add(cards);
 
@@ -354,7 +354,7 @@ public partial class CertificateView : UserControl
             ItemsPanel = new FuncTemplate<Panel?>(() => BuildSpecsPanel()),
             ItemTemplate = new FuncDataTemplate<LabeledValue>((_, _) => BuildSpecItemTemplate()),
         };
-        specs.Bind(ItemsControl.ItemsSourceProperty, new Binding("SystemSpecs"));
+        specs.Bind(ItemsControl.ItemsSourceProperty, new Binding("Specs"));
         specsBox.Child = specs;
         specsSection.Children.Add(specsBox);
         body.Children.Add(specsSection);
@@ -374,7 +374,7 @@ public partial class CertificateView : UserControl
         Grid.SetRow(verdict, 0);
         // BindClass adds the class while the bound value is true and removes it while it is false.
         verdict.BindClass("passed", new Binding("IsPassed"), null!);
-        verdict.BindClass("warn", new Binding("IsWarning"), null!);
+        verdict.BindClass("warn", new Binding("IsPassedHot"), null!);
         verdict.BindClass("failed", new Binding("IsFailed"), null!);
 
         var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*") };
@@ -453,7 +453,7 @@ public partial class CertificateView : UserControl
         Grid.SetRow(section, 4);
 
         var top = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
-        top.Children.Add(SectionHeader(Bound("ChartTitle", "section")));
+        top.Children.Add(SectionHeader(Bound("ChartCaption", "section")));
 
         var legend = new StackPanel
         {
@@ -472,8 +472,8 @@ public partial class CertificateView : UserControl
 
         var gpuLegend = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 5 };
         // The returned control is discarded, but the visibility binding is already attached to
-        // gpuLegend. That binding hides the graphics legend whenever HasGpuSeries is false.
-        VisibleWhen(gpuLegend, "HasGpuSeries");
+        // gpuLegend. That binding hides the graphics legend whenever ShowGpuLegend is false.
+        VisibleWhen(gpuLegend, "ShowGpuLegend");
         gpuLegend.Children.Add(LegendLine(0xFFE8590C));
         var gpuLabel = Text("گرافیک", "label");
         gpuLabel.FontSize = 11;
@@ -496,12 +496,12 @@ public partial class CertificateView : UserControl
         // TempChart gets its data only through these three bound properties, and this view does no
         // chart arithmetic itself.
         chart.Bind(TempChart.SamplesProperty, new Binding("Samples"));
-        chart.Bind(TempChart.TotalSecondsProperty, new Binding("TotalSeconds"));
-        chart.Bind(TempChart.SplitSecondsProperty, new Binding("SplitSeconds"));
+        chart.Bind(TempChart.TotalSecondsProperty, new Binding("ChartTotalSeconds"));
+        chart.Bind(TempChart.SplitSecondsProperty, new Binding("ChartSplitSeconds"));
         chartBox.Child = chart;
         section.Children.Add(chartBox);
 
-        // Each TempStats item is drawn with the stat template inside the panel that
+        // Each ErrorSummary item is drawn with the stat template inside the panel that
         // BuildStatsPanel returns, in the row below the chart.
         var stats = new ItemsControl
         {
@@ -509,7 +509,7 @@ public partial class CertificateView : UserControl
             ItemTemplate = new FuncDataTemplate<LabeledValue>((_, _) => BuildStatItemTemplate()),
         };
         Grid.SetRow(stats, 2);
-        stats.Bind(ItemsControl.ItemsSourceProperty, new Binding("TempStats"));
+        stats.Bind(ItemsControl.ItemsSourceProperty, new Binding("ErrorSummary"));
         section.Children.Add(stats);
 
         return section;
@@ -537,7 +537,7 @@ public partial class CertificateView : UserControl
         var details = new StackPanel { Spacing = 3 };
 
         var brandLine = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
-        var brandName = Bound("BrandName");
+        var brandName = Bound("ShopTitle");
         brandName.FontWeight = FontWeight.Bold;
         brandName.FontSize = 13.5;
         brandLine.Children.Add(brandName);
@@ -547,7 +547,7 @@ public partial class CertificateView : UserControl
             Foreground = Argb(0xFFC7CBD1),
             FontSize = 13,
         });
-        var tagline = Bound("Tagline");
+        var tagline = Bound("ShopSlogan");
         tagline.Foreground = Argb(0xFF4B5563);
         tagline.FontSize = 12;
         tagline.VerticalAlignment = VerticalAlignment.Center;
@@ -581,7 +581,7 @@ public partial class CertificateView : UserControl
 
         // Wrapping lets long disclaimer text break across lines within the details column instead
         // of being clipped.
-        var disclaimer = Bound("Disclaimer");
+        var disclaimer = Bound("FooterNote");
         disclaimer.FontSize = 9.5;
         disclaimer.Foreground = Argb(0xFF9CA3AF);
         disclaimer.TextWrapping = TextWrapping.Wrap;
@@ -608,7 +608,7 @@ public partial class CertificateView : UserControl
         // The QR image is scaled with interpolation mode None, so module edges stay sharp instead
         // of blurring when the bitmap is stretched to 70×70.
         var qr = new Image { Width = 70, Height = 70 };
-        qr.Bind(Image.SourceProperty, new Binding("QrImage"));
+        qr.Bind(Image.SourceProperty, new Binding("Qr"));
         RenderOptions.SetBitmapInterpolationMode(qr, BitmapInterpolationMode.None);
         qrFrame.Child = qr;
         qrColumn.Children.Add(qrFrame);
@@ -623,6 +623,79 @@ public partial class CertificateView : UserControl
 
         grid.Children.Add(qrColumn);
         return footer;
+    }
+
+    /// <summary>
+    /// Builds one temperature card: title, the large value with its unit, the device line and an
+    /// optional note on one side, and the status pill at the top of the Auto column. The value and
+    /// the pill take the normal, warm or hot class from the card's status flags.
+    /// </summary>
+    private static Control BuildTempCardTemplate()
+    {
+        var card = new Border { Classes = { "box" }, Padding = new Thickness(16, 11, 16, 11) };
+        var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
+        card.Child = grid;
+
+        var texts = new StackPanel { Spacing = 0 };
+        var title = Bound("Title", "label");
+        title.FontSize = 12.5;
+        title.FontWeight = FontWeight.Medium;
+        title.Foreground = Argb(0xFF374151);
+        texts.Children.Add(title);
+
+        // The number and its unit keep left-to-right order, so "°C" follows the value.
+        var reading = new StackPanel
+        {
+            HorizontalAlignment = HorizontalAlignment.Left,
+            FlowDirection = FlowDirection.LeftToRight,
+            Orientation = Orientation.Horizontal,
+            Spacing = 4,
+        };
+        var value = StatusClasses(Bound("Value", "temp"));
+        value.FontSize = 36;
+        value.FontWeight = FontWeight.Bold;
+        reading.Children.Add(value);
+        var unit = Bound("Unit");
+        unit.FontSize = 15;
+        unit.Foreground = Argb(0xFF6B7280);
+        unit.VerticalAlignment = VerticalAlignment.Bottom;
+        unit.Margin = new Thickness(0, 0, 0, 8);
+        reading.Children.Add(unit);
+        texts.Children.Add(reading);
+
+        var device = Bound("Device", "ltr", "label");
+        device.FontSize = 11;
+        device.HorizontalAlignment = HorizontalAlignment.Left;
+        device.TextTrimming = TextTrimming.CharacterEllipsis;
+        texts.Children.Add(device);
+        var note = VisibleWhen(Bound("Note", "label"), "HasNote");
+        note.FontSize = 10.5;
+        note.Margin = new Thickness(0, 1, 0, 0);
+        note.TextWrapping = TextWrapping.Wrap;
+        texts.Children.Add(note);
+        grid.Children.Add(texts);
+
+        var pill = StatusClasses(new Border { Classes = { "pill" }, VerticalAlignment = VerticalAlignment.Top });
+        Grid.SetColumn(pill, 1);
+        var status = Bound("StatusText");
+        status.FontSize = 11.5;
+        status.FontWeight = FontWeight.Bold;
+        pill.Child = status;
+        grid.Children.Add(pill);
+
+        return card;
+    }
+
+    /// <summary>
+    /// Binds the hot, normal and warm classes to the card's status flags, which the temp and pill
+    /// styles colour.
+    /// </summary>
+    private static T StatusClasses<T>(T control) where T : Control
+    {
+        control.BindClass("hot", new Binding("IsHot"), null!);
+        control.BindClass("normal", new Binding("IsNormal"), null!);
+        control.BindClass("warm", new Binding("IsWarm"), null!);
+        return control;
     }
 
     /// <summary>
