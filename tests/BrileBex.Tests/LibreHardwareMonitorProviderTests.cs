@@ -12,7 +12,7 @@ namespace BrileBex.Tests;
 public class LibreHardwareMonitorProviderTests
 {
     [Fact]
-    public void ReadSensors_GivesCpuLoadAndMemoryTile()
+    public void Reads_this_machines_cpu_load_and_memory_under_the_library_names()
     {
         using var provider = new LibreHardwareMonitorProvider();
         var groups = provider.ReadSensors();
