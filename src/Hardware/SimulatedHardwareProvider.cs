@@ -108,7 +108,7 @@ public sealed class SimulatedHardwareProvider : IHardwareProvider
                 new("/gpu-nvidia/0/clock/4", "GPU Memory", SensorKind.Clock, 405 + _gpuLoad * 150),
                 new("/gpu-nvidia/0/power/0", "GPU Package", SensorKind.Power, 12 + _gpuLoad * 1.9),
                 new("/gpu-nvidia/0/fan/1", "GPU Fan 1", SensorKind.Fan, _gpuTemp < 50 ? 0 : 900 + (_gpuTemp - 50) * 40),
-                new("/gpu-nvidia/0/smalldata/1", "GPU Memory Used", SensorKind.Data, 900 + _gpuLoad * 40),
+                new("/gpu-nvidia/0/smalldata/1", "GPU Memory Used", SensorKind.Data, (900 + _gpuLoad * 40) / 1024),
             ]),
             new("/ram", "Generic Memory", HardwareKind.Memory,
             [

@@ -55,7 +55,7 @@ public class MainWindowTests
         button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         await Task.Delay(100);
 
-        Assert.Equal(vm.SpecsAsText, await window.Clipboard!.GetTextAsync());
+        Assert.Equal(vm.SpecsAsText, await window.Clipboard!.TryGetTextAsync());
         Assert.Equal("کپی شد ✓", window.FindControl<TextBlock>("CopySpecsText")!.Text);
         window.Close();
     }
