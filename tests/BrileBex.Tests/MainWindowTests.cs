@@ -4,6 +4,7 @@
  */
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using BrileBex.Hardware;
 using BrileBex.ViewModels;
