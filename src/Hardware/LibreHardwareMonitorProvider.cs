@@ -43,6 +43,9 @@ public sealed class LibreHardwareMonitorProvider : IHardwareProvider
         var groups = new List<SensorGroup>();
         foreach (var hardware in _computer.Hardware)
         {
+            // The library's memory also lists committed virtual memory, under the same sensor names
+            // as the physical "Total Memory": only the physical one is shown.
+            if (hardware.HardwareType == HardwareType.Memory && hardware.Name == "Virtual Memory") continue;
             // The board's own sensors sit on its SuperIO chip, a sub-hardware: one group per
             // top-level hardware keeps them under the board's name.
             var sensors = new List<SensorReading>();

@@ -43,12 +43,12 @@ public static class CertificateExporter
     }
 
     /// <summary>
-    /// Renders the page to a bitmap of the page size in points times dpi/72 pixels, e.g. about
-    /// 3308×4679 at 300 dpi, and writes it as PNG.
+    /// Renders the page to a bitmap of the page size in layout units times dpi/96 pixels, e.g.
+    /// about 2481×3509 at 300 dpi, and writes it as PNG.
     /// </summary>
     public static Task SavePngAsync(Control control, Stream stream, int dpi)
     {
-        var scale = dpi / 72.0;
+        var scale = dpi / 96.0;
         using var bitmap = new RenderTargetBitmap(
             new PixelSize((int)Math.Round(PageWidth * scale), (int)Math.Round(PageHeight * scale)),
             new Vector(96 * scale, 96 * scale));

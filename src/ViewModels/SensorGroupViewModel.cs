@@ -110,8 +110,11 @@ public sealed class SensorGroupViewModel : ViewModelBase
             HardwareKind.Gpu => SensorRules.GpuPowerNames,
             _ => [],
         });
-        // Clock and fan show the fastest one, the figure a person compares.
-        var clock = sensors.Where(s => s.Kind == SensorKind.Clock && s.Value != null && !s.Name.Contains("Bus")).MaxBy(s => s.Value);
+        // A GPU's clock is its core clock; otherwise clock and fan show the fastest one, the figure
+        // a person compares.
+        var clock = Kind == HardwareKind.Gpu
+            ? SensorRules.Pick(sensors, SensorKind.Clock, ["GPU Core"])
+            : sensors.Where(s => s.Kind == SensorKind.Clock && s.Value != null && !s.Name.Contains("Bus")).MaxBy(s => s.Value);
         var fan = sensors.Where(s => s.Kind == SensorKind.Fan && s.Value != null).MaxBy(s => s.Value);
 
         var (_, hot) = temp is null ? (0, 100) : Thresholds.For(Kind, temp.Name);

@@ -91,6 +91,6 @@ public class CertificateTests
         await CertificateExporter.SavePngAsync(ShownPage(), stream, 300);
         stream.Position = 0;
         using var png = new Bitmap(stream);
-        Assert.Equal(new PixelSize(3308, 4679), png.PixelSize);
+        Assert.Equal(new PixelSize(2481, 3509), png.PixelSize);
     }
 }

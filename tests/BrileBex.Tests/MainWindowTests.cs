@@ -7,6 +7,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using BrileBex.Hardware;
+using BrileBex.Services;
 using BrileBex.ViewModels;
 using BrileBex.Views;
 using Xunit;
@@ -18,7 +19,8 @@ public class MainWindowTests
     [Fact]
     public void A_component_row_shows_metrics_and_details_and_updates_in_place()
     {
-        var cpu = SensorRules.MainCpu(new SimulatedHardwareProvider().ReadSensors())!;
+        var groups = new SimulatedHardwareProvider().ReadSensors();
+        var cpu = SensorRules.MainCpu(groups)!;
         var row = new SensorGroupViewModel(cpu);
         row.Apply(cpu);
 
@@ -42,6 +44,13 @@ public class MainWindowTests
         Assert.All(row.Details.SelectMany(c => c).Single(s => s.Title == "دما").Rows, r => Assert.True(r.IsHot));
         Assert.True(row.HasWarning);
         Assert.Equal(10, row.Metric1!.ActiveSegments);
+
+        // A GPU row's clock is its core clock, not the faster memory clock.
+        var gpu = SensorRules.MainGpu(groups)!;
+        var gpuRow = new SensorGroupViewModel(gpu);
+        gpuRow.Apply(gpu);
+        var core = gpu.Sensors.Single(s => s.Kind == SensorKind.Clock && s.Name == "GPU Core");
+        Assert.Equal(Fmt.MetricText(SensorKind.Clock, core.Value!.Value), gpuRow.Metric3!.Label);
     }
 
     [AvaloniaFact]
