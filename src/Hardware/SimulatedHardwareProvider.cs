@@ -78,7 +78,7 @@ public sealed class SimulatedHardwareProvider : IHardwareProvider
         // collection makes that figure current.
         GC.Collect(0);
         var mem = GC.GetGCMemoryInfo();
-        var totalGb = TotalMemoryBytes() / 1073741824.0;
+        var totalGb = mem.TotalAvailableMemoryBytes / 1073741824.0;
         var usedGb = Math.Min(totalGb, mem.MemoryLoadBytes / 1073741824.0);
         var cpuClock = 3400 + cpuLoad * 18 + Noise(40);
 
