@@ -63,10 +63,10 @@ public class MainWindowTests
 
         var button = window.FindControl<Button>("CopySpecsButton")!;
         button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await Task.Delay(100);
 
-        Assert.Equal(vm.SpecsAsText, await window.Clipboard!.TryGetTextAsync());
+        // The feedback shows for two seconds only, so it is read before anything else waits.
         Assert.Equal("کپی شد ✓", window.FindControl<TextBlock>("CopySpecsText")!.Text);
+        Assert.Equal(vm.SpecsAsText, await window.Clipboard!.TryGetTextAsync());
         window.Close();
     }
 }
