@@ -203,9 +203,10 @@ public partial class CertificateView : UserControl
         var brandRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 10 };
         // The logo bitmap is decoded from the application's embedded assets every time a view is
         // built, and drawn at 40×40 whatever its pixel size.
+        using var logo = AssetLoader.Open(new Uri("avares://BrileBex/Assets/valbenix-logo-128.png"));
         brandRow.Children.Add(new Image
         {
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://BrileBex/Assets/valbenix-logo-128.png"))),
+            Source = new Bitmap(logo),
             Width = 40,
             Height = 40,
         });

@@ -61,6 +61,9 @@ public class CertificateTests
     {
         var vm = new CertificateViewModel(Run(completed, memoryErrors, gpuPeak));
         Assert.Equal(expected, vm.Verdict);
+        // Only counted errors are reported as computational errors; a stage that did not complete
+        // without them is not.
+        Assert.Equal(memoryErrors > 0, vm.VerdictText.Contains("خطای محاسباتی دیده شد"));
     }
 
     /// <summary>
