@@ -26,16 +26,20 @@ public class BannerServiceTests
         using var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();
-        var serve = Task.Run(async () =>
+        // Every request is answered: a main window view model built by a test running alongside
+        // reads the same variable and may ask first.
+        _ = Task.Run(async () =>
         {
-            var context = await listener.GetContextAsync();
-            context.Response.ContentType = "application/json";
-            await context.Response.OutputStream.WriteAsync(feed);
-            context.Response.Close();
+            while (listener.IsListening)
+            {
+                var context = await listener.GetContextAsync();
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(feed);
+                context.Response.Close();
+            }
         });
 
         var banners = await LoadFrom($"http://127.0.0.1:{port}/banners.json");
-        await serve;
 
         Assert.Equal(2, banners.Count);
         Assert.Equal("banner-systems", banners[0].Campaign);
