@@ -2,9 +2,9 @@
  * Builds in code the visual tree for one device row: a divider line, a clickable row button, and a
  * collapsible details panel below it. Every displayed value is bound by name to the row's data
  * context, and brushes, geometries and the icon converter are looked up by key through the
- * supplied service provider. Build_4 therefore needs a provider that can reach those resources.
- * IsExpanded drives both the chevron's "open" class and the details panel's visibility, so the two
- * always change together when ToggleCommand flips it.
+ * supplied service provider. BuildComponentRow therefore needs a provider that can reach those
+ * resources. IsExpanded drives both the chevron's "open" class and the details panel's visibility,
+ * so the two always change together when ToggleCommand flips it.
  */
 using Avalonia;
 using Avalonia.Controls;
@@ -21,7 +21,7 @@ namespace BrileBex.Views;
 
 public partial class MainWindow : Window
 {
-    private partial class XamlClosure_3
+    private static partial class ListTemplates
     {
         /// <summary>
         /// Resolves a keyed resource through StaticResourceExtension. The "as T" cast yields null
@@ -33,7 +33,7 @@ public partial class MainWindow : Window
         /// <summary>
         /// Each call creates a new, unshared tree, so every row gets its own controls and bindings.
         /// </summary>
-        public static object Build_4(IServiceProvider serviceProvider)
+        public static Control BuildComponentRow(IServiceProvider serviceProvider)
         {
             var divider = new Border
             {
@@ -196,15 +196,15 @@ public partial class MainWindow : Window
             var details = new Border
             {
                 [!Visual.IsVisibleProperty] = new Binding("IsExpanded"),
-                Background = new ImmutableSolidColorBrush(4279703580u),
+                Background = new ImmutableSolidColorBrush(0xFF17181Cu),
                 CornerRadius = new CornerRadius(10),
                 Margin = new Thickness(18, 0, 18, 14),
                 Padding = new Thickness(16, 12, 16, 4),
                 Child = new ItemsControl
                 {
                     [!ItemsControl.ItemsSourceProperty] = new Binding("Details"),
-                    ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_5(serviceProvider)),
-                    ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)Build_6(serviceProvider))
+                    ItemsPanel = new FuncTemplate<Panel?>(BuildDetailsPanel),
+                    ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildSensorSections())
                 }
             };
 

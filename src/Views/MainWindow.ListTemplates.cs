@@ -1,10 +1,11 @@
 /*
  * Builds the window's sensor and specification lists in code, as factory methods that return
- * controls and item templates. Build_6 takes the bound list of sensor sections and renders each
- * one with Build_7. Build_7 shows the section title and renders each of its rows with Build_8.
- * Build_10 does the same for specification sections through Build_11. Build_5 and Build_9 return
- * one-row uniform grids, so the children placed in them sit side by side. All bindings resolve
- * against each item's data context, so the methods share no state.
+ * controls and item templates. BuildSensorSections takes the bound list of sensor sections and
+ * renders each one with BuildSensorSection, which shows the section title and renders each of its
+ * rows with BuildSensorRow. BuildSpecColumn does the same for specification sections through
+ * BuildSpecCard. BuildDetailsPanel and BuildSpecColumnsPanel return one-row uniform grids, so the
+ * children placed in them sit side by side. All bindings resolve against each item's data context,
+ * so the methods share no state.
  */
 using System;
 using Avalonia;
@@ -20,9 +21,9 @@ namespace BrileBex.Views;
 
 public partial class MainWindow : Window
 {
-    private partial class XamlClosure_3
+    private static partial class ListTemplates
     {
-        public static object Build_5(IServiceProvider serviceProvider)
+        public static Panel BuildDetailsPanel()
         {
             var panel = new UniformGrid();
             // The row count is set at Template priority, so a local value or style can still
@@ -32,7 +33,7 @@ public partial class MainWindow : Window
             return panel;
         }
 
-        public static object Build_6(IServiceProvider serviceProvider)
+        public static Control BuildSensorSections()
         {
             var sections = new ItemsControl();
             // An empty Binding uses the whole data context as the items source, so that context
@@ -42,11 +43,11 @@ public partial class MainWindow : Window
             // The template ignores the section argument. The built control receives the item as
             // its data context, which is what the "Title" and "Rows" bindings read from.
             sections.ItemTemplate = new FuncDataTemplate<SensorSectionViewModel>(
-                (section, scope) => (Control)Build_7(serviceProvider));
+                (_, _) => BuildSensorSection());
             return sections;
         }
 
-        public static object Build_7(IServiceProvider serviceProvider)
+        public static Control BuildSensorSection()
         {
             var root = new StackPanel
             {
@@ -65,12 +66,12 @@ public partial class MainWindow : Window
             root.Children.Add(rows);
             rows.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rows"));
             rows.ItemTemplate = new FuncDataTemplate<SensorRowViewModel>(
-                (row, scope) => (Control)Build_8(serviceProvider));
+                (_, _) => BuildSensorRow());
 
             return root;
         }
 
-        public static object Build_8(IServiceProvider serviceProvider)
+        public static Control BuildSensorRow()
         {
             var root = new StackPanel
             {
@@ -127,14 +128,14 @@ public partial class MainWindow : Window
             return root;
         }
 
-        public static object Build_9(IServiceProvider serviceProvider)
+        public static Panel BuildSpecColumnsPanel()
         {
             var panel = new UniformGrid();
             panel.SetValue(UniformGrid.RowsProperty, 1, BindingPriority.Template);
             return panel;
         }
 
-        public static object Build_10(IServiceProvider serviceProvider)
+        public static Control BuildSpecColumn()
         {
             var sections = new ItemsControl();
             sections.Bind(ItemsControl.ItemsSourceProperty, new Binding());
@@ -142,10 +143,8 @@ public partial class MainWindow : Window
             // SpecSection and it has equal margins on both sides.
             sections.Margin = new Thickness(6, 0, 6, 0);
             sections.ItemTemplate = new FuncDataTemplate<SpecSection>(
-                (section, scope) => (Control)Build_11(serviceProvider));
+                (_, _) => BuildSpecCard());
             return sections;
         }
-
-        public static object Build_11(IServiceProvider serviceProvider) => BuildSpecCard();
     }
 }

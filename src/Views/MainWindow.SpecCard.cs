@@ -1,6 +1,6 @@
 /*
- * Builds the spec cards of the main window in code as three nested templates; XamlClosure_3's
- * Build_11 hands them to the specs page. A card binds an icon, title, subtitle and item list, each
+ * Builds the spec cards of the main window in code as three nested templates; ListTemplates'
+ * BuildSpecColumn hands them to the specs page. A card binds an icon, title, subtitle and item list, each
  * item binds an optional header and a list of rows, and each row binds a label and a value. Every binding resolves
  * against the data item that the enclosing ItemsControl hands to the template, so the bound
  * property names must exist on those objects.

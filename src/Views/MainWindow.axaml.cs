@@ -1,6 +1,6 @@
 /*
  * Main window code-behind. It hands the component rows and the spec columns their templates built
- * in code (XamlClosure_3), with a service provider that reaches the application's resources. The
+ * in code (ListTemplates), with a service provider that reaches the application's resources. The
  * copy-specs handler puts the specs text on the clipboard and shows success or error text on the
  * button for a moment.
  */
@@ -22,9 +22,9 @@ public partial class MainWindow : Window
     {
         InitializeComponent();
         var resources = new AppResources();
-        ComponentsList.ItemTemplate = new FuncDataTemplate<SensorGroupViewModel>((_, _) => (Control)XamlClosure_3.Build_4(resources));
-        SpecsList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_3.Build_9(resources));
-        SpecsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_3.Build_10(resources));
+        ComponentsList.ItemTemplate = new FuncDataTemplate<SensorGroupViewModel>((_, _) => ListTemplates.BuildComponentRow(resources));
+        SpecsList.ItemsPanel = new FuncTemplate<Panel?>(ListTemplates.BuildSpecColumnsPanel);
+        SpecsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => ListTemplates.BuildSpecColumn());
     }
 
     private async void OnCopySpecs(object? sender, RoutedEventArgs e)
