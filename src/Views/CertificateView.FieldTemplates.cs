@@ -5,7 +5,13 @@
  * grid or a horizontal strip. Each template call builds fresh controls, so rendered items share no
  * control instances; the static readonly fields themselves are created once for the class.
  */
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Media;
 
 namespace BrileBex.Views;
 
@@ -15,34 +21,34 @@ public partial class CertificateView : UserControl
     /// Label and bold value sit side by side 5px apart, and the 18px right margin keeps the gap to
     /// the next pair inside the template, so it suits panels that add no spacing of their own.
     /// </summary>
-    private static readonly global::Avalonia.Controls.Templates.FuncDataTemplate<object> InlineFieldTemplate =
-        new global::Avalonia.Controls.Templates.FuncDataTemplate<object>((_, _) => new global::Avalonia.Controls.StackPanel() {
-            Orientation = global::Avalonia.Layout.Orientation.Horizontal,
+    private static readonly FuncDataTemplate<object> InlineFieldTemplate =
+        new FuncDataTemplate<object>((_, _) => new StackPanel() {
+            Orientation = Orientation.Horizontal,
             Spacing = 5d,
-            Margin = new global::Avalonia.Thickness(0d, 0d, 18d, 0d),
+            Margin = new Thickness(0d, 0d, 18d, 0d),
             Children = 
             {
-                new global::Avalonia.Controls.TextBlock() {
+                new TextBlock() {
                     // The `!` indexer attaches a binding to the property instead of assigning a
                     // fixed value, so the text follows the item's Label.
-                    [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("Label"),
+                    [!TextBlock.TextProperty] = new Binding("Label"),
                     Classes = 
                     {
                         "label"
                     },
                     FontSize = 11d
                 },
-                new global::Avalonia.Controls.TextBlock() {
+                new TextBlock() {
                     // The value is drawn 0.5pt larger than the 11pt label and bold, which sets it
                     // apart from the label's "label" style class.
-                    [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("Value"),
+                    [!TextBlock.TextProperty] = new Binding("Value"),
                     Classes = 
                     {
                         "ltr"
                     },
                     FontSize = 11.5d,
-                    FontWeight = global::Avalonia.Media.FontWeight.Bold,
-                    Foreground = new global::Avalonia.Media.Immutable.ImmutableSolidColorBrush(0xFF374151u)
+                    FontWeight = FontWeight.Bold,
+                    Foreground = Argb(0xFF374151)
                 }
             }
         });
@@ -51,9 +57,9 @@ public partial class CertificateView : UserControl
     /// With Columns fixed at 2, pairs fill the grid row by row in equal cells: five pairs give
     /// three rows, with the last right-hand cell left empty.
     /// </summary>
-    private static readonly global::Avalonia.Controls.Templates.FuncTemplate<global::Avalonia.Controls.Panel?> TwoColumnPanelTemplate =
-        new global::Avalonia.Controls.Templates.FuncTemplate<global::Avalonia.Controls.Panel?>(() => new global::Avalonia.Controls.Primitives.UniformGrid() {
-            [global::Avalonia.Controls.Primitives.UniformGrid.ColumnsProperty] = 2
+    private static readonly FuncTemplate<Panel?> TwoColumnPanelTemplate =
+        new FuncTemplate<Panel?>(() => new UniformGrid() {
+            [UniformGrid.ColumnsProperty] = 2
         });
 
     /// <summary>
@@ -61,43 +67,43 @@ public partial class CertificateView : UserControl
     /// row's value starts at the same x whatever the label lengths. MinHeight 22 keeps single-line
     /// rows at an even height.
     /// </summary>
-    private static readonly global::Avalonia.Controls.Templates.FuncDataTemplate<object> FieldRowTemplate =
-        new global::Avalonia.Controls.Templates.FuncDataTemplate<object>((_, _) => new global::Avalonia.Controls.Grid() {
+    private static readonly FuncDataTemplate<object> FieldRowTemplate =
+        new FuncDataTemplate<object>((_, _) => new Grid() {
             ColumnDefinitions = 
             {
-                new global::Avalonia.Controls.ColumnDefinition(new global::Avalonia.Controls.GridLength(74d, global::Avalonia.Controls.GridUnitType.Pixel)),
-                new global::Avalonia.Controls.ColumnDefinition(new global::Avalonia.Controls.GridLength(1d, global::Avalonia.Controls.GridUnitType.Star))
+                new ColumnDefinition(new GridLength(74d, GridUnitType.Pixel)),
+                new ColumnDefinition(new GridLength(1d, GridUnitType.Star))
             },
             MinHeight = 22d,
-            Margin = new global::Avalonia.Thickness(0d, 1d, 16d, 1d),
+            Margin = new Thickness(0d, 1d, 16d, 1d),
             Children = 
             {
-                new global::Avalonia.Controls.TextBlock() {
-                    [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("Label"),
+                new TextBlock() {
+                    [!TextBlock.TextProperty] = new Binding("Label"),
                     Classes = 
                     {
                         "label"
                     },
                     FontSize = 11d,
-                    VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center
+                    VerticalAlignment = VerticalAlignment.Center
                 },
-                new global::Avalonia.Controls.TextBlock() {
+                new TextBlock() {
                     // Column 1 is the star column. Long values wrap, but MaxLines 2 with
                     // CharacterEllipsis cuts anything past the second line and ends it with an
                     // ellipsis.
-                    [global::Avalonia.Controls.Grid.ColumnProperty] = 1,
-                    [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("Value"),
+                    [Grid.ColumnProperty] = 1,
+                    [!TextBlock.TextProperty] = new Binding("Value"),
                     Classes = 
                     {
                         "ltr"
                     },
                     FontSize = 11.5d,
-                    FontWeight = global::Avalonia.Media.FontWeight.Medium,
-                    HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Left,
-                    VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center,
-                    TextWrapping = global::Avalonia.Media.TextWrapping.Wrap,
+                    FontWeight = FontWeight.Medium,
+                    HorizontalAlignment = HorizontalAlignment.Left,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    TextWrapping = TextWrapping.Wrap,
                     MaxLines = 2,
-                    TextTrimming = global::Avalonia.Media.TextTrimming.CharacterEllipsis
+                    TextTrimming = TextTrimming.CharacterEllipsis
                 }
             }
         });
@@ -106,9 +112,9 @@ public partial class CertificateView : UserControl
     /// A horizontal StackPanel never wraps, so a long strip runs past the available width instead
     /// of starting a new line. Spacing 18 places the gaps between pairs.
     /// </summary>
-    private static readonly global::Avalonia.Controls.Templates.FuncTemplate<global::Avalonia.Controls.Panel?> HorizontalPanelTemplate =
-        new global::Avalonia.Controls.Templates.FuncTemplate<global::Avalonia.Controls.Panel?>(() => new global::Avalonia.Controls.StackPanel() {
-            Orientation = global::Avalonia.Layout.Orientation.Horizontal,
+    private static readonly FuncTemplate<Panel?> HorizontalPanelTemplate =
+        new FuncTemplate<Panel?>(() => new StackPanel() {
+            Orientation = Orientation.Horizontal,
             Spacing = 18d
         });
 
@@ -117,29 +123,29 @@ public partial class CertificateView : UserControl
     /// Spacing, whereas the inline template combined with that strip would leave 36px between
     /// pairs.
     /// </summary>
-    private static readonly global::Avalonia.Controls.Templates.FuncDataTemplate<object> CompactFieldTemplate =
-        new global::Avalonia.Controls.Templates.FuncDataTemplate<object>((_, _) => new global::Avalonia.Controls.StackPanel() {
-            Orientation = global::Avalonia.Layout.Orientation.Horizontal,
+    private static readonly FuncDataTemplate<object> CompactFieldTemplate =
+        new FuncDataTemplate<object>((_, _) => new StackPanel() {
+            Orientation = Orientation.Horizontal,
             Spacing = 5d,
             Children = 
             {
-                new global::Avalonia.Controls.TextBlock() {
-                    [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("Label"),
+                new TextBlock() {
+                    [!TextBlock.TextProperty] = new Binding("Label"),
                     Classes = 
                     {
                         "label"
                     },
                     FontSize = 11d
                 },
-                new global::Avalonia.Controls.TextBlock() {
-                    [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("Value"),
+                new TextBlock() {
+                    [!TextBlock.TextProperty] = new Binding("Value"),
                     Classes = 
                     {
                         "ltr"
                     },
                     FontSize = 11.5d,
-                    FontWeight = global::Avalonia.Media.FontWeight.Bold,
-                    Foreground = new global::Avalonia.Media.Immutable.ImmutableSolidColorBrush(0xFF374151u)
+                    FontWeight = FontWeight.Bold,
+                    Foreground = Argb(0xFF374151)
                 }
             }
         });

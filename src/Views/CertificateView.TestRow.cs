@@ -1,10 +1,9 @@
 /*
- * Builds one certificate-check row as a control tree that binds to the row's data context. The
- * tree is a bordered vertical stack: first a three-column header grid, then a list of chain
- * entries. Build_2 puts the title, expiry and fingerprint texts in the header, plus a status group
- * whose two icons and label all follow the ResultOk value. It then passes the chain's items panel
- * and per-entry template to Build_3 and Build_4 through lambdas that capture the same service
- * provider.
+ * Builds one test row of the certificate as a control tree that binds to the row's data context.
+ * The tree is a bordered vertical stack: first a three-column header grid, then a list of detail
+ * entries. BuildTestRow puts the title, subtitle and duration texts in the header, plus a status
+ * group whose two icons and label all follow the ResultOk value. It then takes the details' items
+ * panel and per-entry template from BuildDetailsPanel and BuildDetail.
  */
 using System;
 using BrileBex.ViewModels;
@@ -14,15 +13,14 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
-using Avalonia.Media.Immutable;
 
 namespace BrileBex.Views {
 
     public partial class CertificateView : UserControl {
 
-        private partial class XamlClosure_2
+        private static class TestRowTemplate
         {
-            public static object Build_2(IServiceProvider serviceProvider)
+            public static Control BuildTestRow()
             {
                 var row = new Border();
                 row.Classes.Add("testRow");
@@ -36,7 +34,7 @@ namespace BrileBex.Views {
                 content.Children.Add(header);
                 var columns = new ColumnDefinitions();
                 // The Auto, Star, Auto columns let the title and the status group keep their
-                // natural width, while the details group takes whatever width is left between
+                // natural width, while the info group takes whatever width is left between
                 // them.
                 columns.Capacity = 3;
                 columns.Add(new ColumnDefinition(0.0, GridUnitType.Auto));
@@ -51,32 +49,32 @@ namespace BrileBex.Views {
                 title.FontWeight = FontWeight.Bold;
                 title.VerticalAlignment = VerticalAlignment.Center;
 
-                var details = new StackPanel();
-                header.Children.Add(details);
+                var info = new StackPanel();
+                header.Children.Add(info);
                 // Column 1 is the star column. The title gets no column setting, so it stays in
                 // column 0.
-                Grid.SetColumn(details, 1);
-                details.Orientation = Orientation.Horizontal;
-                details.Spacing = 6.0;
-                details.Margin = new Thickness(12.0, 0.0, 0.0, 0.0);
-                details.VerticalAlignment = VerticalAlignment.Center;
+                Grid.SetColumn(info, 1);
+                info.Orientation = Orientation.Horizontal;
+                info.Spacing = 6.0;
+                info.Margin = new Thickness(12.0, 0.0, 0.0, 0.0);
+                info.VerticalAlignment = VerticalAlignment.Center;
 
-                var expires = new TextBlock();
-                details.Children.Add(expires);
-                expires.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
-                expires.FontSize = 12.0;
-                expires.Foreground = new ImmutableSolidColorBrush(4285231744);
+                var subtitle = new TextBlock();
+                info.Children.Add(subtitle);
+                subtitle.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+                subtitle.FontSize = 12.0;
+                subtitle.Foreground = Argb(0xFF6B7280);
 
                 var separator = new TextBlock();
-                details.Children.Add(separator);
+                info.Children.Add(separator);
                 separator.Text = "·";
-                separator.Foreground = new ImmutableSolidColorBrush(4288455599);
+                separator.Foreground = Argb(0xFF9CA3AF);
 
-                var fingerprint = new TextBlock();
-                details.Children.Add(fingerprint);
-                fingerprint.Bind(TextBlock.TextProperty, new Binding("Duration"));
-                fingerprint.FontSize = 12.0;
-                fingerprint.Foreground = new ImmutableSolidColorBrush(4281811281);
+                var duration = new TextBlock();
+                info.Children.Add(duration);
+                duration.Bind(TextBlock.TextProperty, new Binding("Duration"));
+                duration.FontSize = 12.0;
+                duration.Foreground = Argb(0xFF374151);
 
                 var status = new StackPanel();
                 header.Children.Add(status);
@@ -92,7 +90,7 @@ namespace BrileBex.Views {
                 checkIcon.Bind(PathIcon.DataProperty, checkIcon.GetResourceObservable("IconCheck"));
                 checkIcon.Width = 13.0;
                 checkIcon.Height = 13.0;
-                checkIcon.Foreground = new ImmutableSolidColorBrush(4279148398);
+                checkIcon.Foreground = Argb(0xFF0E9F6E);
                 checkIcon.FlowDirection = FlowDirection.LeftToRight;
                 // The check icon is visible only while ResultOk is true. The close icon below binds
                 // "!ResultOk", so when ResultOk is a boolean exactly one of the two icons shows.
@@ -103,51 +101,47 @@ namespace BrileBex.Views {
                 closeIcon.Bind(PathIcon.DataProperty, closeIcon.GetResourceObservable("IconClose"));
                 closeIcon.Width = 12.0;
                 closeIcon.Height = 12.0;
-                closeIcon.Foreground = new ImmutableSolidColorBrush(4292617766);
+                closeIcon.Foreground = Argb(0xFFDC2626);
                 closeIcon.Bind(Visual.IsVisibleProperty, new Binding("!ResultOk"));
 
-                var chainStatus = new TextBlock();
-                status.Children.Add(chainStatus);
-                chainStatus.Bind(TextBlock.TextProperty, new Binding("Result"));
-                chainStatus.FontSize = 12.5;
-                chainStatus.FontWeight = FontWeight.Bold;
-                chainStatus.Classes.Add("result");
+                var result = new TextBlock();
+                status.Children.Add(result);
+                result.Bind(TextBlock.TextProperty, new Binding("Result"));
+                result.FontSize = 12.5;
+                result.FontWeight = FontWeight.Bold;
+                result.Classes.Add("result");
                 // "result" is always set and "ok" is added only while ResultOk is true, so styles
                 // can give a matching and a failing status line different looks.
-                chainStatus.BindClass("ok", new Binding("ResultOk"), null);
+                result.BindClass("ok", new Binding("ResultOk"), null);
 
-                var chain = new ItemsControl();
-                content.Children.Add(chain);
-                chain.Bind(ItemsControl.ItemsSourceProperty, new Binding("Details"));
-                // Each call of this template creates a new WrapPanel through Build_3, so chain
-                // entries flow onto a new line when the row runs out of width.
-                chain.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_3(serviceProvider));
+                var details = new ItemsControl();
+                content.Children.Add(details);
+                details.Bind(ItemsControl.ItemsSourceProperty, new Binding("Details"));
+                // Each call of this template creates a new WrapPanel through BuildDetailsPanel, so
+                // detail entries flow onto a new line when the row runs out of width.
+                details.ItemsPanel = new FuncTemplate<Panel?>(BuildDetailsPanel);
                 // Entries are typed as LabeledValue. The template ignores its value and scope
-                // arguments and always builds the entry control with Build_4, so each entry gets
-                // its data from the data context the ItemsControl gives it.
-                chain.ItemTemplate = new FuncDataTemplate<LabeledValue>((value, scope) => (Control)Build_4(serviceProvider));
+                // arguments and always builds the entry control with BuildDetail, so each entry
+                // gets its data from the data context the ItemsControl gives it.
+                details.ItemTemplate = new FuncDataTemplate<LabeledValue>((_, _) => BuildDetail());
 
                 return row;
             }
 
-            public static object Build_3(IServiceProvider serviceProvider)
+            public static Panel BuildDetailsPanel()
             {
                 // Returns a fresh panel on every call, since one panel instance cannot be the
                 // items host of more than one ItemsControl.
                 return new WrapPanel();
             }
 
-            public static object Build_4(IServiceProvider serviceProvider)
+            public static Control BuildDetail()
             {
-                // One label/value pair per chain entry, laid out by the inline field template.
+                // One label/value pair per detail entry, laid out by the inline field template.
                 return InlineFieldTemplate.Build(null)!;
             }
         }
 
-        /// <summary>
-        /// Build_2 hands its service provider only to the Build_3 and Build_4 lambdas, and both
-        /// ignore it, so no provider is needed here.
-        /// </summary>
-        private static Control BuildTestRowTemplate() => (Control)XamlClosure_2.Build_2(null!);
+        private static Control BuildTestRowTemplate() => TestRowTemplate.BuildTestRow();
     }
 }
