@@ -220,7 +220,7 @@ public sealed class MainWindowViewModel : ViewModelBase, IDisposable
         GpuTile.SetChip(SensorRules.MainGpu(groups), HardwareKind.Gpu, SensorRules.GpuTempNames, SensorRules.GpuLoadNames);
         // Until the specs load, the total passed to the memory tile is zero.
         MemoryTile.SetMemory(groups.FirstOrDefault(g => g.Kind == HardwareKind.Memory),
-            (ulong)(_specs?.Memory.TotalBytes ?? 0));
+            _specs?.Memory.TotalBytes ?? 0);
         NetworkTile.SetNetwork(groups.Where(g => g.Kind == HardwareKind.Network));
     }
 
@@ -228,8 +228,7 @@ public sealed class MainWindowViewModel : ViewModelBase, IDisposable
 
     async Task LoadBannersAsync()
     {
-        var banners = await _bannerService.LoadAsync();
-        _banners = banners;
+        _banners = await _bannerService.LoadAsync();
         if (_banners.Count == 0) return;
         Banner = _banners[0];
         // Rotation starts only when there is more than one banner; a single banner stays fixed.
