@@ -1,8 +1,8 @@
 /*
  * Main window code-behind. It hands the component rows and the spec columns their templates built
- * in code (ListTemplates), with a service provider that reaches the application's resources. The
- * copy-specs handler puts the specs text on the clipboard and shows success or error text on the
- * button for a moment.
+ * in code (ListTemplates); the component rows get a service provider that reaches the
+ * application's resources. The copy-specs handler puts the specs text on the clipboard and shows
+ * success or error text on the button for a moment.
  */
 using System;
 using Avalonia;
